@@ -148,7 +148,7 @@ namespace DRAVEVIO.Robotics.WinCore.TPAppFwk
                     string tpConfigFilePath;
                     if( args.Length == 0 )
                     {
-                        tpConfigFilePath = Path.GetDirectoryName( Assembly.GetExecutingAssembly().GetName().CodeBase ) +
+                        tpConfigFilePath = Path.GetDirectoryName( Assembly.GetExecutingAssembly().Location ) +
                             "/TpsConfiguration.xml";
                     }
                     else

@@ -1,0 +1,47 @@
+// Stand-in for the RAPID program view TAC (TpsViewRapid.dll), another product: a plain view
+// that fills the client area and names itself, so that TAF has a view to host.
+using System.Collections.Generic;
+using System.Drawing;
+using System.Threading;
+using System.Windows.Forms;
+
+namespace DRAVEVIO.Robotics.Tps.Controls
+{
+    /// <summary>
+    /// The RAPID program view.
+    /// </summary>
+    public class TpsViewRapid : Control
+    {
+        private static int _instances;
+
+        /// <summary>
+        /// Creates the view, numbered so that its instances can be told apart.
+        /// </summary>
+        public TpsViewRapid()
+        {
+            Size = new Size(640, 390);
+            BackColor = Color.LightSteelBlue;
+            Text = "TpsViewRapid " + Interlocked.Increment(ref _instances);
+        }
+
+        /// <summary>
+        /// Gets the child windows that the view shows.
+        /// </summary>
+        public IEnumerable<object> GetChildWindows()
+        {
+            foreach (Control child in Controls)
+            {
+                yield return child;
+            }
+        }
+
+        /// <summary>
+        /// Paints the name of the view.
+        /// </summary>
+        protected override void OnPaint(PaintEventArgs e)
+        {
+            base.OnPaint(e);
+            e.Graphics.DrawString(Text, Font, Brushes.Black, 20, 20);
+        }
+    }
+}
