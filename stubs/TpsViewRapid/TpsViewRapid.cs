@@ -36,6 +36,14 @@ namespace DRAVEVIO.Robotics.Tps.Controls
         }
 
         /// <summary>
+        /// Gets the name of the view: its type.
+        /// </summary>
+        public override string ToString()
+        {
+            return GetType().FullName;
+        }
+
+        /// <summary>
         /// Paints the name of the view.
         /// </summary>
         protected override void OnPaint(PaintEventArgs e)
