@@ -2,6 +2,7 @@ using System.Drawing;
 using System.Resources;
 using System.Windows.Forms;
 using DRAVEVIO.Robotics.Taf.Base;
+using DRAVEVIO.Robotics.Tps.Production;
 using DRAVEVIO.Robotics.WinCore.TPAppFwk.Base;
 
 namespace DRAVEVIO.Robotics.WinCore.TPAppFwk.Runtime
@@ -189,34 +190,10 @@ namespace DRAVEVIO.Robotics.WinCore.TPAppFwk.Runtime
     }
 
     /// <summary>
-    /// The production screen and its applications.
+    /// The production screen and its applications, as the master serves them.
     /// </summary>
-    public interface ITafProdScr
+    public interface ITafProdScr : IProdScrLaunchServices
     {
-        /// <summary>
-        /// Registers the production screen.
-        /// </summary>
-        void RegisterProdScr(object prodScreen);
-
-        /// <summary>
-        /// Registers an application of the production screen.
-        /// </summary>
-        bool RegisterApp(object ctrl, string assembly, string type, out object cookie);
-
-        /// <summary>
-        /// Unregisters an application.
-        /// </summary>
-        bool UnregisterApp(object cookie);
-
-        /// <summary>
-        /// Gets whether an application is registered.
-        /// </summary>
-        bool IsAppRunning(string assembly, string type);
-
-        /// <summary>
-        /// Makes the production screen and an application the active ones.
-        /// </summary>
-        bool ActivateApplication(string assembly, string type);
     }
 
     /// <summary>
