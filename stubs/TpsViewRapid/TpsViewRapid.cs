@@ -1,5 +1,5 @@
 // Stand-in for the RAPID program view TAC (TpsViewRapid.dll), another product: a plain view
-// that fills the client area and names itself, so that TAF has a view to host.
+// that names itself, so that TAF has a view to host; it leaves a strip of the background free.
 using System.Collections.Generic;
 using System.Drawing;
 using System.Threading;
@@ -19,7 +19,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
         /// </summary>
         public TpsViewRapid()
         {
-            Size = new Size(640, 390);
+            Size = new Size(640, 300);
             BackColor = Color.LightSteelBlue;
             Text = "TpsViewRapid " + Interlocked.Increment(ref _instances);
         }
