@@ -203,13 +203,13 @@ namespace DRAVEVIO.Robotics.WinCore.TPAppFwk.Runtime
         {
             _activeItem = item;
             RuntimeEnvironment._activeTac = item == null ? null : item.Control;
-            if (item == null)
+            if (item != null && item.CloseButton)
             {
-                TafReflector.DeactivateCloseButton.Raise(this, EventArgs.Empty);
+                TafReflector.ActivateCloseButton.Raise(this, EventArgs.Empty);
             }
             else
             {
-                TafReflector.ActivateCloseButton.Raise(this, EventArgs.Empty);
+                TafReflector.DeactivateCloseButton.Raise(this, EventArgs.Empty);
             }
         }
 
@@ -446,7 +446,15 @@ namespace DRAVEVIO.Robotics.WinCore.TPAppFwk.Runtime
             try
             {
                 TafItem item = launchInfo.CreateNewInstance ? null : FindOpenItem(launchInfo);
-                if (item != null ? ActivateOpenItem(item) : (item = CreateNewItem(launchInfo)) != null)
+                if (item == null)
+                {
+                    item = CreateNewItem(launchInfo);
+                }
+                else if (!ActivateOpenItem(item))
+                {
+                    item = null;
+                }
+                if (item != null)
                 {
                     containerContext.Descriptor = item.Descriptor;
                     return true;
