@@ -24,7 +24,7 @@ namespace DRAVEVIO.Robotics.WinCore.TPAppFwk.Runtime
         private readonly ArrayList _launchInfos = new ArrayList();
         private readonly TacControlPanelInfos _controlPanelInfos = new TacControlPanelInfos();
         private readonly TacStartPanelInfos _startPanelInfos = new TacStartPanelInfos();
-        private readonly ArrayList _systemItemInfos = new ArrayList();
+        private readonly ArrayList _systemItemInfos;
         private readonly TacLaunchInfo _appRootInfo;
         private readonly string _startupImagePath;
         private readonly string _warmStartImagePath;
