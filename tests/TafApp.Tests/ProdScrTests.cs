@@ -10,7 +10,18 @@ using Xunit;
 namespace TafApp.Tests
 {
     /// <summary>
-    /// The production screen services, with a production screen TAC of the tests that has a flash button.
+    /// A production screen TAC of the tests: it registers itself when it is installed.
+    /// </summary>
+    public class ProdScrTac : TestTac, ITafTPAppControl
+    {
+        public new void Install(object site, object initData)
+        {
+            ((IProdScrLaunchServices)site).RegisterProdScr(this);
+        }
+    }
+
+    /// <summary>
+    /// The production screen services, with the production screen TAC of the tests that has a flash button.
     /// </summary>
     [Collection("TAF")]
     public class ProdScrTests
@@ -25,6 +36,7 @@ namespace TafApp.Tests
         private TacContainerContext LaunchProdScr(out Control screen)
         {
             TacLaunchInfo info = ViewTests.TestInfo(TacContainerType.Normal);
+            info.ControlType = typeof(ProdScrTac).FullName;
             info.IsFlashButton = true;
             TacContainerContext context = ViewTests.Launch(_taf, info);
             screen = _taf.Ui(() => (Control)_taf.Frame.RuntimeEnvironment.RuntimeEngine.TafMaster.GetActiveItem());
@@ -44,7 +56,6 @@ namespace TafApp.Tests
                 Control app = new Control();
                 screen.Controls.Add(app);
                 app.Hide();
-                services.RegisterProdScr(screen);
                 Assert.True(services.RegisterApp(app, "App.dll", "App.View", out cookie));
                 Assert.True(services.IsAppRunning("App.dll", "App.View"));
                 Assert.False(services.IsAppRunning("App.dll", "Other.View"));
@@ -58,7 +69,6 @@ namespace TafApp.Tests
                 Control app = new Control();
                 screen.Controls.Add(app);
                 app.Hide();
-                services.RegisterProdScr(screen);
                 services.RegisterApp(app, "App.dll", "App.View", out cookie);
                 TacLaunchInfo other = ViewTests.TestInfo(TacContainerType.Normal);
                 TacContainerContext otherContext;
@@ -86,7 +96,6 @@ namespace TafApp.Tests
             TacContainerContext context = LaunchProdScr(out screen);
             TaskBarFlashButton button = _taf.Ui(delegate
             {
-                ((IProdScrLaunchServices)_taf.Site).RegisterProdScr(screen);
                 Assert.True(attention.IsActiveApplication(screen));
                 Assert.True(attention.ActivateProdScr());
                 Control rootButton = ((ITafInternalSite)_taf.Frame.RuntimeEnvironment).GetTaskBarButton((Control)root);

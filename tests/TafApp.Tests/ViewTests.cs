@@ -216,6 +216,22 @@ namespace TafApp.Tests
         }
 
         [Fact]
+        public void ModalTacLaunchedTwiceAndClosedLeavesThePanelsEnabled()
+        {
+            TacLaunchInfo info = TestInfo(TacContainerType.Modal);
+            info.CreateNewInstance = false;
+            TacContainerContext first = Launch(_taf, info);
+            TacContainerContext second = Launch(_taf, info);
+            Close(_taf, first);
+            _taf.Ui(delegate
+            {
+                Assert.Equal(first.Descriptor, second.Descriptor);
+                Assert.True(_taf.Frame[TacContainerType.CONTAINER_TASKBAR].Enabled);
+                Assert.True(_taf.Frame[TacContainerType.CONTAINER_STARTPANEL].Enabled);
+            });
+        }
+
+        [Fact]
         public void TaskBarButtonTextCanBeReadAndChanged()
         {
             TacContainerContext context = Launch(_taf, TestInfo(TacContainerType.Normal));

@@ -138,12 +138,6 @@ namespace DRAVEVIO.Robotics.WinCore.TPAppFwk.Runtime
                     return null;
                 }
                 Control ctrl = (Control)Activator.CreateInstance(Assembly.LoadFrom(path).GetType(launchInfo.ControlType, true));
-                ITafTPAppControl tac = ctrl as ITafTPAppControl;
-                if (tac != null)
-                {
-                    tac.Install(_site, launchInfo.InitData);
-                }
-
                 TacContext context = CreateContext(launchInfo.ContainerType);
                 context.IsFlashButton = launchInfo.IsFlashButton;
                 context.TaskBarButtonInfo.Text = string.IsNullOrEmpty(launchInfo.TaskBarText) ? ctrl.GetType().Name : launchInfo.TaskBarText;
@@ -151,6 +145,11 @@ namespace DRAVEVIO.Robotics.WinCore.TPAppFwk.Runtime
                 context.TaskBarButtonInfo.ImagePath = launchInfo.TaskBarImagePath;
                 TafItem item = AddItem(ctrl, context, launchInfo, null, true);
                 item.Context.HasTaskBarButton = IsView(item);
+                ITafTPAppControl tac = ctrl as ITafTPAppControl;
+                if (tac != null)
+                {
+                    tac.Install(_site, launchInfo.InitData);
+                }
                 TafItem previous = _activeItem;
 
                 if (_internalSite.AddControl(item.Context, ctrl, launchInfo.CreateNewInstance) < 0)
@@ -437,8 +436,8 @@ namespace DRAVEVIO.Robotics.WinCore.TPAppFwk.Runtime
         }
 
         /// <summary>
-        /// Creates an item; a TAC that is open already and not asked for a new instance is
-        /// activated instead. False when the TAC cannot be created.
+        /// Creates an item; a view that is open already and not asked for a new instance is
+        /// activated instead, any other open item hands back its descriptor. False when the TAC cannot be created.
         /// </summary>
         public bool CreateItem(ref TacLaunchInfo launchInfo, out TacContainerContext containerContext)
         {
@@ -450,7 +449,7 @@ namespace DRAVEVIO.Robotics.WinCore.TPAppFwk.Runtime
                 {
                     item = CreateNewItem(launchInfo);
                 }
-                else if (!ActivateOpenItem(item))
+                else if (IsView(item) && !ActivateOpenItem(item))
                 {
                     item = null;
                 }
