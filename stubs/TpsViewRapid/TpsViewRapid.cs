@@ -1,16 +1,16 @@
 // Stand-in for the RAPID program view TAC (TpsViewRapid.dll), another product: a plain view
 // that names itself, so that TAF has a view to host; it leaves a strip of the background free.
 using System.Collections.Generic;
-using System.Drawing;
 using System.Threading;
 using System.Windows.Forms;
+using DRAVEVIO.Robotics.Tps.StandIns;
 
 namespace DRAVEVIO.Robotics.Tps.Controls
 {
     /// <summary>
     /// The RAPID program view.
     /// </summary>
-    public class TpsViewRapid : Control
+    public class TpsViewRapid : StandInView
     {
         private static int _instances;
 
@@ -19,8 +19,6 @@ namespace DRAVEVIO.Robotics.Tps.Controls
         /// </summary>
         public TpsViewRapid()
         {
-            Size = new Size(640, 300);
-            BackColor = Color.LightSteelBlue;
             Text = "TpsViewRapid " + Interlocked.Increment(ref _instances);
         }
 
@@ -41,15 +39,6 @@ namespace DRAVEVIO.Robotics.Tps.Controls
         public override string ToString()
         {
             return GetType().FullName;
-        }
-
-        /// <summary>
-        /// Paints the name of the view.
-        /// </summary>
-        protected override void OnPaint(PaintEventArgs e)
-        {
-            base.OnPaint(e);
-            e.Graphics.DrawString(Text, Font, Brushes.Black, 20, 20);
         }
     }
 }
