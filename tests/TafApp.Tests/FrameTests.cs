@@ -110,6 +110,17 @@ namespace TafApp.Tests
                 Assert.False(CloseButton.Visible);
                 TafReflector.ShowCloseButton.Raise(this, EventArgs.Empty);
                 Assert.True(CloseButton.Visible);
+
+                int clicks = 0;
+                EventHandler fails = delegate { clicks++; throw new InvalidOperationException(); };
+                CloseButton.Click += fails;
+                for (int press = 0; press < 2; press++)
+                {
+                    TafFixture.Raise(CloseButton, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, 5, 5, 0));
+                    TafFixture.Raise(CloseButton, "OnClick", EventArgs.Empty);
+                }
+                CloseButton.Click -= fails;
+                Assert.Equal(2, clicks);
             });
         }
 

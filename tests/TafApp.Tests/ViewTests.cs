@@ -13,6 +13,20 @@ using Xunit;
 namespace TafApp.Tests
 {
     /// <summary>
+    /// A TAC of the tests whose installation fails.
+    /// </summary>
+    public class FailingTac : TestTac, ITafTPAppControl
+    {
+        internal static FailingTac Last;
+
+        public new void Install(object site, object initData)
+        {
+            Last = this;
+            throw new InvalidOperationException("Install failed");
+        }
+    }
+
+    /// <summary>
     /// Opening, switching and closing views, their children, dialogs and task-bar buttons.
     /// </summary>
     [Collection("TAF")]
@@ -228,6 +242,24 @@ namespace TafApp.Tests
                 Assert.Equal(first.Descriptor, second.Descriptor);
                 Assert.True(_taf.Frame[TacContainerType.CONTAINER_TASKBAR].Enabled);
                 Assert.True(_taf.Frame[TacContainerType.CONTAINER_STARTPANEL].Enabled);
+            });
+        }
+
+        [Fact]
+        public void TacWhoseInstallFailsIsDisposedAndNotFoundAgain()
+        {
+            TacLaunchInfo info = TestInfo(TacContainerType.Normal);
+            info.ControlType = typeof(FailingTac).FullName;
+            info.CreateNewInstance = false;
+            _taf.Ui(delegate
+            {
+                TacContainerContext context;
+                Assert.False(((ITafSite)_taf.Site).LaunchTPAppControl(ref info, out context));
+                FailingTac first = FailingTac.Last;
+                Assert.True(first.IsDisposed);
+                Assert.False(((ITafSite)_taf.Site).LaunchTPAppControl(ref info, out context));
+                Assert.NotSame(first, FailingTac.Last);
+                Assert.Equal(1, Panels.ButtonsCount);
             });
         }
 

@@ -200,6 +200,7 @@ namespace DRAVEVIO.Robotics.WinCore.TPAppFwk.Controls
             }
             catch (System.Exception ex)
             {
+                _clickProcessing = false;
                 ExceptionHelp.HandleException(this, "OnClick", ex);
             }
         }

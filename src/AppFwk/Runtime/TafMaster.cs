@@ -148,7 +148,16 @@ namespace DRAVEVIO.Robotics.WinCore.TPAppFwk.Runtime
                 ITafTPAppControl tac = ctrl as ITafTPAppControl;
                 if (tac != null)
                 {
-                    tac.Install(_site, launchInfo.InitData);
+                    try
+                    {
+                        tac.Install(_site, launchInfo.InitData);
+                    }
+                    catch (Exception)
+                    {
+                        _items.Remove(item);
+                        ctrl.Dispose();
+                        throw;
+                    }
                 }
                 TafItem previous = _activeItem;
 

@@ -518,7 +518,8 @@ namespace DRAVEVIO.Robotics.WinCore.TPAppFwk
                 NetTrace.Write("[Taf] MainFrame ShutDown() ....\n");
                 if (! _closed)
                 {
-				    _RuntimeEnvironment.RuntimeEngine.TafMaster.CloseAllItems();
+                    if (_RuntimeEnvironment.RuntimeEngine.TafMaster != null)
+				        _RuntimeEnvironment.RuntimeEngine.TafMaster.CloseAllItems();
                     _closed = true;
       		        Close();
                     try

@@ -160,6 +160,13 @@ namespace DRAVEVIO.Robotics.WinCore.TPAppFwk
                 if (_mf[TacContainerType.TaskBar].Controls.Count > 0 && ctrlParent == _activeTac)
                 {
                     ((TaskBarButton)_btnTaskBarItems[_indexTaskBarItems]).Selected = true;
+                    foreach (DictionaryEntry entry in _hashTaskBarItems)
+                    {
+                        if (entry.Value == _btnTaskBarItems[_indexTaskBarItems])
+                        {
+                            _activeTac = (Control)entry.Key;
+                        }
+                    }
                 }
 
                 btnTaskBarItem.Dispose();
@@ -218,7 +225,7 @@ namespace DRAVEVIO.Robotics.WinCore.TPAppFwk
                     {
                         object activatingTAC = ctrlHashKey;
                         object deactivatingTAC = _activeTac;
-                        bool deactivateFlag = (_activeTac != null && !taskBarButton.Selected) ? true : false;
+                        bool deactivateFlag = (_activeTac != null && _activeTac != ctrlHashKey && !taskBarButton.Selected) ? true : false;
 
                         // need to change the order of operations in order to hide..
                         if (!taskBarButton.Selected)
