@@ -3,6 +3,7 @@ using System.Linq;
 using System.Windows.Forms;
 using DRAVEVIO.Robotics.Taf.Base;
 using DRAVEVIO.Robotics.Tps.Controls;
+using DRAVEVIO.Robotics.Tps.Production;
 using DRAVEVIO.Robotics.Tps.Taf;
 using DRAVEVIO.Robotics.WinCore.TPAppFwk;
 using DRAVEVIO.Robotics.WinCore.TPAppFwk.Base;
@@ -13,7 +14,7 @@ using Xunit;
 namespace TafApp.Tests
 {
     /// <summary>
-    /// A TAC of the tests whose installation fails.
+    /// A production screen TAC of the tests whose installation fails once it has registered itself.
     /// </summary>
     public class FailingTac : TestTac, ITafTPAppControl
     {
@@ -22,6 +23,7 @@ namespace TafApp.Tests
         public new void Install(object site, object initData)
         {
             Last = this;
+            ((IProdScrLaunchServices)site).RegisterProdScr(this);
             throw new InvalidOperationException("Install failed");
         }
     }
@@ -260,6 +262,8 @@ namespace TafApp.Tests
                 Assert.False(((ITafSite)_taf.Site).LaunchTPAppControl(ref info, out context));
                 Assert.NotSame(first, FailingTac.Last);
                 Assert.Equal(1, Panels.ButtonsCount);
+                object cookie;
+                Assert.False(((IProdScrLaunchServices)_taf.Site).RegisterApp(new Control(), "App.dll", "App.View", out cookie));
             });
         }
 

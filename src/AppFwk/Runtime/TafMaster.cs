@@ -155,6 +155,11 @@ namespace DRAVEVIO.Robotics.WinCore.TPAppFwk.Runtime
                     catch (Exception)
                     {
                         _items.Remove(item);
+                        if (item == _prodScrItem)
+                        {
+                            _prodScrItem = null;
+                            _prodScrApps.Clear();
+                        }
                         ctrl.Dispose();
                         throw;
                     }
