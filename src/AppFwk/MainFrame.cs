@@ -17,7 +17,7 @@ namespace DRAVEVIO.Robotics.WinCore.TPAppFwk
 	{
 		private object _lockPendingObjects = new object();
         private Stack _stckPrevEnableStates;
-        private readonly RuntimeEnvironment _RuntimeEnvironment;
+        private readonly RuntimeEnvironment _runtimeEnvironment;
 		private ArrayList _pendingObjects;
         private CloseButton _btnClose;
 		private TafPanel _pnlTaskbarCntr;
@@ -33,7 +33,7 @@ namespace DRAVEVIO.Robotics.WinCore.TPAppFwk
 	    private bool _closed;
 	    private const string FormNotifyCategory = "TafFormBase.Notify";
 	    private bool _enabled = true;
-	    private string backgroungImageFilename;
+	    private string _backgroundImageFilename;
 
 		public MainFrame()
 		{
@@ -41,7 +41,7 @@ namespace DRAVEVIO.Robotics.WinCore.TPAppFwk
             {
                 Name = "TafUI";
                 // Runtime
-                _RuntimeEnvironment = new RuntimeEnvironment(this);
+                _runtimeEnvironment = new RuntimeEnvironment(this);
 
 				//
 				// Required for Windows Form Designer support
@@ -72,7 +72,7 @@ namespace DRAVEVIO.Robotics.WinCore.TPAppFwk
 
         internal RuntimeEnvironment RuntimeEnvironment
         {
-            get { return _RuntimeEnvironment; }
+            get { return _runtimeEnvironment; }
         }
 
 	    private CloseButton CloseButton
@@ -260,7 +260,7 @@ namespace DRAVEVIO.Robotics.WinCore.TPAppFwk
                 {
                     if (_enabled)
                     {
-                        ITafMaster tafMaster = _RuntimeEnvironment.RuntimeEngine.TafMaster;
+                        ITafMaster tafMaster = _runtimeEnvironment.RuntimeEngine.TafMaster;
                         if ((_tafStates != null && _tafStates.Count > 0) || (tafMaster != null && !tafMaster.ShowCloseButton))
                             result = false;
                     }
@@ -518,8 +518,8 @@ namespace DRAVEVIO.Robotics.WinCore.TPAppFwk
                 NetTrace.Write("[Taf] MainFrame ShutDown() ....\n");
                 if (! _closed)
                 {
-                    if (_RuntimeEnvironment.RuntimeEngine.TafMaster != null)
-				        _RuntimeEnvironment.RuntimeEngine.TafMaster.CloseAllItems();
+                    if (_runtimeEnvironment.RuntimeEngine.TafMaster != null)
+				        _runtimeEnvironment.RuntimeEngine.TafMaster.CloseAllItems();
                     _closed = true;
       		        Close();
                     try
@@ -554,8 +554,8 @@ namespace DRAVEVIO.Robotics.WinCore.TPAppFwk
                 if (_pnlClientViewCntr.Image == null)
                 {
                     _pnlClientViewCntr.Image =
-                        (Image) _RuntimeEnvironment.RuntimeEngine.TafComponentManager.ResourceManager.GetObject(
-                                    _RuntimeEnvironment.RuntimeEngine.TafComponentManager.StartupImagePath);
+                        (Image) _runtimeEnvironment.RuntimeEngine.TafComponentManager.ResourceManager.GetObject(
+                                    _runtimeEnvironment.RuntimeEngine.TafComponentManager.StartupImagePath);
 
                     if (_pnlClientViewCntr.Image != null)
                     {
@@ -573,7 +573,7 @@ namespace DRAVEVIO.Robotics.WinCore.TPAppFwk
 				TafSync.SynchronizeStarted();
 
 				// Start runtime
-				if (!_RuntimeEnvironment.Start())
+				if (!_runtimeEnvironment.Start())
 				{
 					MessageBox.Show("Couldn't start the TAF runtime environment!", "TAF");
 					ShutDown();
@@ -705,9 +705,9 @@ namespace DRAVEVIO.Robotics.WinCore.TPAppFwk
             {
                 if (message.Category == MainFrame.FormNotifyCategory                            )
                 {
-                    bool Value = true;
-                    if (message.Message == "True") Value = false;
-                    ActivateTaskbar(Value);
+                    bool value = true;
+                    if (message.Message == "True") value = false;
+                    ActivateTaskbar(value);
                 }
                 else if (message.Category == "RESTART")
                 {
@@ -715,8 +715,8 @@ namespace DRAVEVIO.Robotics.WinCore.TPAppFwk
                     _pnlClientViewCntr.Image.Dispose();
                     _pnlClientViewCntr.Image = null;
                     _pnlClientViewCntr.Image =
-                        (Image)_RuntimeEnvironment.RuntimeEngine.TafComponentManager.ResourceManager.GetObject(
-                        _RuntimeEnvironment.RuntimeEngine.TafComponentManager.WarmStartImagePath);
+                        (Image)_runtimeEnvironment.RuntimeEngine.TafComponentManager.ResourceManager.GetObject(
+                        _runtimeEnvironment.RuntimeEngine.TafComponentManager.WarmStartImagePath);
                     if (_pnlClientViewCntr.Image != null)
                     {
                         _pnlClientViewCntr.Height = _pnlClientViewCntr.Image.Height;
@@ -727,7 +727,7 @@ namespace DRAVEVIO.Robotics.WinCore.TPAppFwk
                 {
                     _pnlClientViewCntr.Location = new Point(0, 45);
                     _pnlClientViewCntr.Size = new Size(640, 390);
-                    ImageFile = backgroungImageFilename;
+                    ImageFile = _backgroundImageFilename;
 
                     // Succesful startup!
                     KtpClearStartupFailCount();
@@ -745,7 +745,7 @@ namespace DRAVEVIO.Robotics.WinCore.TPAppFwk
             {
                 // Close the active ViewItemm calling the ITafMaster and
 				// afterwards update the statusbar of the ClientContainter.
-				ITafMaster tafMaster = _RuntimeEnvironment.RuntimeEngine.TafMaster;
+				ITafMaster tafMaster = _runtimeEnvironment.RuntimeEngine.TafMaster;
 				if (tafMaster != null)
 				{
 					tafMaster.CloseActiveViewItem();
@@ -856,7 +856,7 @@ namespace DRAVEVIO.Robotics.WinCore.TPAppFwk
             {
                 try
                 {
-                    backgroungImageFilename = value;
+                    _backgroundImageFilename = value;
                     if (!String.IsNullOrEmpty(value))
                     {
                         Image image = new Bitmap(value);
@@ -864,8 +864,8 @@ namespace DRAVEVIO.Robotics.WinCore.TPAppFwk
                     }
                     else
                         _pnlClientViewCntr.Image =
-                            (Image)_RuntimeEnvironment.RuntimeEngine.TafComponentManager.ResourceManager.GetObject(
-                            _RuntimeEnvironment.RuntimeEngine.TafComponentManager.BackgroundImagePath);
+                            (Image)_runtimeEnvironment.RuntimeEngine.TafComponentManager.ResourceManager.GetObject(
+                            _runtimeEnvironment.RuntimeEngine.TafComponentManager.BackgroundImagePath);
                 }
                 catch (Exception exp)
                 {

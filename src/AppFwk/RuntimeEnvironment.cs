@@ -14,7 +14,7 @@ namespace DRAVEVIO.Robotics.WinCore.TPAppFwk
     internal sealed class RuntimeEnvironment : ITafInternalSite
     {
         private const int ButtonOffset = 2;
-        private readonly RuntimeEngine _RuntimeEngine;
+        private readonly RuntimeEngine _runtimeEngine;
         private readonly MainFrame _mf;
         public static Control _activeTac;
         private ArrayList _btnTaskBarItems = new ArrayList(6);
@@ -24,14 +24,14 @@ namespace DRAVEVIO.Robotics.WinCore.TPAppFwk
         internal RuntimeEnvironment(MainFrame frame)
         {
             _mf = frame;
-            _RuntimeEngine = new RuntimeEngine(this);
+            _runtimeEngine = new RuntimeEngine(this);
         }
 
         internal RuntimeEngine RuntimeEngine
         {
             get
             {
-                return _RuntimeEngine;
+                return _runtimeEngine;
             }
         }
 
@@ -41,7 +41,7 @@ namespace DRAVEVIO.Robotics.WinCore.TPAppFwk
 
             try
             {
-                result = _RuntimeEngine.Start();
+                result = _runtimeEngine.Start();
             }
             catch (Exception exc)
             {
@@ -94,7 +94,7 @@ namespace DRAVEVIO.Robotics.WinCore.TPAppFwk
             try
             {
                 _activeTac = ctrlParent;
-                TaskBarButton btnTaskBarItem = context.IsFlashButton ? new TaskBarFlashButton(_RuntimeEngine.TafComponentManager.ResourceManager, _RuntimeEngine.TafComponentManager.TaskBarFont) : new TaskBarButton(_RuntimeEngine.TafComponentManager.ResourceManager, _RuntimeEngine.TafComponentManager.TaskBarFont);
+                TaskBarButton btnTaskBarItem = context.IsFlashButton ? new TaskBarFlashButton(_runtimeEngine.TafComponentManager.ResourceManager, _runtimeEngine.TafComponentManager.TaskBarFont) : new TaskBarButton(_runtimeEngine.TafComponentManager.ResourceManager, _runtimeEngine.TafComponentManager.TaskBarFont);
 
                 _indexTaskBarItems++;
                 _hashTaskBarItems.Add(ctrlParent, btnTaskBarItem);
@@ -108,7 +108,7 @@ namespace DRAVEVIO.Robotics.WinCore.TPAppFwk
                 {
                     if (context.TaskBarButtonInfo.ImagePath != string.Empty)
                     {
-                        btnTaskBarItem.TaskBarIcon = (Image)(_RuntimeEngine.TafComponentManager.ResourceManager.GetObject(context.TaskBarButtonInfo.ImagePath));
+                        btnTaskBarItem.TaskBarIcon = (Image)(_runtimeEngine.TafComponentManager.ResourceManager.GetObject(context.TaskBarButtonInfo.ImagePath));
                     }
                 }
                 catch (Exception exc)
@@ -236,12 +236,12 @@ namespace DRAVEVIO.Robotics.WinCore.TPAppFwk
                         if (deactivateFlag)
                         {
                             _activeTac.Hide();
-                            _RuntimeEngine.TafMaster.DeactivateItem(ref deactivatingTAC);
+                            _runtimeEngine.TafMaster.DeactivateItem(ref deactivatingTAC);
                         }
                         // show the new control and activate it..
                         if (!taskBarButton.Selected)
                         {
-                            _RuntimeEngine.TafMaster.ActivateItem(ref activatingTAC);
+                            _runtimeEngine.TafMaster.ActivateItem(ref activatingTAC);
                             ClearTaskBarButtonSelect();
                             taskBarButton.Selected = true;
                         }
@@ -277,42 +277,42 @@ namespace DRAVEVIO.Robotics.WinCore.TPAppFwk
             {
                 Point location = new Point(0, 0);
                 ctrl.Location = location;
-                TafPanel containerType = (TafPanel)(_mf[context.ContainerType]);
+                TafPanel container = (TafPanel)(_mf[context.ContainerType]);
 
                 // if the container type is MouseUp there is no container
                 // to add the control to
-                if (containerType == null && context.ContainerType == TacContainerType.MouseUp)
+                if (container == null && context.ContainerType == TacContainerType.MouseUp)
                 {
                     return 1;
                 }
 
-                if (containerType != null)
+                if (container != null)
                 {
                     if (context.ContainerType == TacContainerType.Modal)
                     {
-                        containerType.BringToFront();
+                        container.BringToFront();
                         _mf.Enable(false);   // disable the main frame
-                        containerType.Enabled = true;
-                        containerType.Visible = true;
-                        CenterDialog(containerType, ctrl);
-                        containerType.Show();
+                        container.Enabled = true;
+                        container.Visible = true;
+                        CenterDialog(container, ctrl);
+                        container.Show();
                     }
                     
                     if (context.ContainerType == TacContainerType.Dialog)
                     { 
-                        CenterDialog(containerType, ctrl);
+                        CenterDialog(container, ctrl);
                     }
                     
                     if (context.ContainerType == TacContainerType.TaskBarItemCtrl)
                     { 
                         ctrl.Location = new Point(0, ButtonOffset);
-                        ctrl.Size = containerType.Size;
+                        ctrl.Size = container.Size;
                     }
 
                     if (context.ContainerType == TacContainerType.ChildViewAsDialog || context.ContainerType == TacContainerType.Normal && !createNewInstance)
                     {
                         // maintain only one instance of those tacs
-                        if (containerType.Controls.Contains(ctrl))
+                        if (container.Controls.Contains(ctrl))
                         {
                             if (ctrl != _activeTac)
                             {
@@ -327,7 +327,7 @@ namespace DRAVEVIO.Robotics.WinCore.TPAppFwk
                         }
                     }
 
-                    containerType.Controls.Add(ctrl);
+                    container.Controls.Add(ctrl);
 
                     if (context.ContainerType == TacContainerType.Normal ||
                         context.ContainerType == TacContainerType.ChildViewAsDialog)

@@ -102,12 +102,12 @@ namespace DRAVEVIO.Robotics.WinCore.TPAppFwk
                 return false;
             }
         
-            void ITafSite.CloseTPAppControl( ref TacContainerContext containerConetxt )
+            void ITafSite.CloseTPAppControl( ref TacContainerContext containerContext )
             {
                 try
                 {
                     GC.Collect();
-                    _itfTafMaster.CloseItem( ref containerConetxt );
+                    _itfTafMaster.CloseItem( ref containerContext );
                 }
                 catch( Exception ex )
                 {

@@ -101,16 +101,16 @@ namespace DRAVEVIO.Robotics.WinCore.TPAppFwk
         {
             get
             {
-                ResourceManager RM = null;
+                ResourceManager resourceManager = null;
                 try
                 {
-                    RM = _MainFrame.RuntimeEnvironment.RuntimeEngine.TafComponentManager.ResourceManager;
+                    resourceManager = _MainFrame.RuntimeEnvironment.RuntimeEngine.TafComponentManager.ResourceManager;
                 }
                 catch( Exception ex )
                 {
                     ExceptionHelp.GenerateException( "TafApp", "get ResourceManager", ex );
                 }
-                return RM;
+                return resourceManager;
             }
         }
 

@@ -53,7 +53,7 @@ namespace DRAVEVIO.Robotics.Taf.Base
         /// <summary>
         /// Closes a TAC.
         /// </summary>
-        void CloseTPAppControl(ref TacContainerContext containerConetxt);
+        void CloseTPAppControl(ref TacContainerContext containerContext);
 
         /// <summary>
         /// Gets/sets whether launching is suspended.

@@ -71,7 +71,7 @@ namespace DRAVEVIO.Robotics.WinCore.TPAppFwk.Controls
         /// <summary>
         /// Holds whether the button has been disposed
         /// </summary>
-        private bool m_IsDisposed;
+        private bool _isDisposed;
         #endregion // Data members
 
         #region Event handlers
@@ -295,7 +295,7 @@ namespace DRAVEVIO.Robotics.WinCore.TPAppFwk.Controls
         {
             try
             {
-                if (!m_IsDisposed)
+                if (!_isDisposed)
                 {
                     if (disposing)
                     {
@@ -304,7 +304,7 @@ namespace DRAVEVIO.Robotics.WinCore.TPAppFwk.Controls
                         _solidBrush.Dispose();
                     }
                     base.Dispose(disposing);
-                    m_IsDisposed = true;
+                    _isDisposed = true;
                 }
             }
             catch (System.Exception ex)

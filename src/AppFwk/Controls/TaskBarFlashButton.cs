@@ -37,7 +37,7 @@ namespace DRAVEVIO.Robotics.WinCore.TPAppFwk.Controls
         /// <summary>
         /// Holds whether the button has been disposed
         /// </summary>
-        private bool m_IsDisposed;
+        private bool _isDisposed;
         #endregion // Data members
 
 		/// <summary>
@@ -84,7 +84,7 @@ namespace DRAVEVIO.Robotics.WinCore.TPAppFwk.Controls
         {
             try
             {
-                if (!m_IsDisposed)
+                if (!_isDisposed)
                 {
                     TafReflectorEventHandler reflectorEventHandler;
                     reflectorEventHandler = new TafReflectorEventHandler(ReflectorMessage);
@@ -100,7 +100,7 @@ namespace DRAVEVIO.Robotics.WinCore.TPAppFwk.Controls
                         _blinkBrush.Dispose();
                     }
                     base.Dispose(disposing);
-                    m_IsDisposed = true;
+                    _isDisposed = true;
                 }
             }
             catch (System.Exception ex)
