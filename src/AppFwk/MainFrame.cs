@@ -406,10 +406,6 @@ namespace DRAVEVIO.Robotics.WinCore.TPAppFwk
 		{
 			try
 			{
-				System.Resources.ResourceManager resources = 
-					new System.Resources.ResourceManager(
-					typeof(MainFrame));
-
 				_pnlTaskbarCntr		= new TafPanel();
 				_pnlStartPanelCntr  = new TafPanel();
 				_pnlStatusBarCntr	= new TafPanel();

@@ -39,7 +39,7 @@ namespace DRAVEVIO.Robotics.WinCore.TPAppFwk
         {
             get
             {
-                return _tafMaster as ITafMaster;
+                return _tafMaster;
             }
         }
 
@@ -47,7 +47,7 @@ namespace DRAVEVIO.Robotics.WinCore.TPAppFwk
         {
             get
             {
-                return _tafComponentManager as ITafComponentManager;
+                return _tafComponentManager;
             }
         }
 
@@ -57,7 +57,7 @@ namespace DRAVEVIO.Robotics.WinCore.TPAppFwk
 
             try
             {
-                ITafMaster master = _tafMaster as ITafMaster;
+                ITafMaster master = _tafMaster;
 
                 if (master != null)
                 {

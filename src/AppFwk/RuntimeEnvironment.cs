@@ -3,7 +3,6 @@ namespace DRAVEVIO.Robotics.WinCore.TPAppFwk
     using System;
     using System.Collections;
     using System.Drawing;
-    using System.IO;
     using DRAVEVIO.Robotics.Dcl;
     using DRAVEVIO.Robotics.WinCore.TPAppFwk.Base;
     using DRAVEVIO.Robotics.WinCore.TPAppFwk.Controls;
@@ -70,7 +69,7 @@ namespace DRAVEVIO.Robotics.WinCore.TPAppFwk
                 }
                 catch (Exception exc)
                 {
-                    ExceptionHelp.GenerateException(Path.GetFileName(@"RuntimeEnvironment.cs"), "Get ActiveTac", exc);
+                    ExceptionHelp.GenerateException("RuntimeEnvironment.cs", "Get ActiveTac", exc);
                 }
 
                 return tacName;
@@ -121,7 +120,7 @@ namespace DRAVEVIO.Robotics.WinCore.TPAppFwk
 
                 if (_mf != null)
                 {
-                    TafPanel ctrlDest = (TafPanel)(_mf[TacContainerType.TaskBar]);
+                    TafPanel ctrlDest = _mf[TacContainerType.TaskBar];
 
                     ctrlDest.Controls.Add(btnTaskBarItem);
                     ClearTaskBarButtonSelect();
@@ -225,7 +224,7 @@ namespace DRAVEVIO.Robotics.WinCore.TPAppFwk
                     {
                         object activatingTAC = ctrlHashKey;
                         object deactivatingTAC = _activeTac;
-                        bool deactivateFlag = (_activeTac != null && _activeTac != ctrlHashKey && !taskBarButton.Selected) ? true : false;
+                        bool deactivateFlag = _activeTac != null && _activeTac != ctrlHashKey && !taskBarButton.Selected;
 
                         // need to change the order of operations in order to hide..
                         if (!taskBarButton.Selected)
@@ -275,9 +274,8 @@ namespace DRAVEVIO.Robotics.WinCore.TPAppFwk
 
             try
             {
-                Point location = new Point(0, 0);
-                ctrl.Location = location;
-                TafPanel container = (TafPanel)(_mf[context.ContainerType]);
+                ctrl.Location = new Point(0, 0);
+                TafPanel container = _mf[context.ContainerType];
 
                 // if the container type is MouseUp there is no container
                 // to add the control to
@@ -349,7 +347,6 @@ namespace DRAVEVIO.Robotics.WinCore.TPAppFwk
 
                     return 1;
                 }
-                result = -1;
             }
             catch (Exception exc)
             {
@@ -454,7 +451,7 @@ namespace DRAVEVIO.Robotics.WinCore.TPAppFwk
 
                 try
                 {
-                    buttonsCount = ((MainFrame)_mf)[TacContainerType.TaskBar].Controls.Count;
+                    buttonsCount = _mf[TacContainerType.TaskBar].Controls.Count;
                 }
                 catch (Exception exc)
                 {

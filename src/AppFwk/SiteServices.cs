@@ -36,14 +36,8 @@ namespace DRAVEVIO.Robotics.WinCore.TPAppFwk
         public SiteServices( ITafMaster master, ITafComponentManager compMan )
         {
             _itfTafMaster = master;
-            if( master is ITafProdScr )
-            {
-                _itfTafProdScr = master as ITafProdScr;
-            }
-            if( master is ITafProdScrAttention )
-            {
-                _itfTafProdScrAttention = master as ITafProdScrAttention;
-            }
+            _itfTafProdScr = master as ITafProdScr;
+            _itfTafProdScrAttention = master as ITafProdScrAttention;
             _itfComponentManager = compMan;
 
             _suspendTPAppControlLaunch = false;
@@ -592,10 +586,7 @@ namespace DRAVEVIO.Robotics.WinCore.TPAppFwk
                 cookie = null;
                 return false;
             }
-            bool res = false;
-            cookie = null;
-            res = _itfTafProdScr.RegisterApp( ctrl, assembly, type, out cookie );
-            return res;
+            return _itfTafProdScr.RegisterApp( ctrl, assembly, type, out cookie );
         }
 
         bool IProdScrLaunchServices.UnregisterApp( object cookie )

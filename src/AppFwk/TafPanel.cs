@@ -51,10 +51,8 @@ namespace DRAVEVIO.Robotics.WinCore.TPAppFwk {
     protected override void Dispose(bool disposing) {
       try {
         if(disposing) {
-          int lii;
-          lii = 0;
           while(this.Controls.Count > 0) {
-            this.Controls[lii].Dispose();
+            this.Controls[0].Dispose();
           }
         }
         base.Dispose(disposing);

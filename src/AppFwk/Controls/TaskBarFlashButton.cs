@@ -51,9 +51,7 @@ namespace DRAVEVIO.Robotics.WinCore.TPAppFwk.Controls
                 _imageBlink = (System.Drawing.Image)_tpsRM.GetObject("TpsTaskBarButtonBlink.gif"); 
                 _blinkBrush = new System.Drawing.SolidBrush(System.Drawing.Color.White);
 
-                TafReflectorEventHandler reflectorEventHandler;
-                reflectorEventHandler = new TafReflectorEventHandler(ReflectorMessage);
-                TafReflector.SubscribeCategory (null, reflectorEventHandler, new string[] { "TASKBARFLASHBUTTON" });
+                TafReflector.SubscribeCategory (null, ReflectorMessage, new string[] { "TASKBARFLASHBUTTON" });
 
                 this.Name = "TaskBarFlashButton";
             }
@@ -86,9 +84,7 @@ namespace DRAVEVIO.Robotics.WinCore.TPAppFwk.Controls
             {
                 if (!_isDisposed)
                 {
-                    TafReflectorEventHandler reflectorEventHandler;
-                    reflectorEventHandler = new TafReflectorEventHandler(ReflectorMessage);
-                    TafReflector.UnsubscribeCategory (null, reflectorEventHandler, new string[] { "TASKBARFLASHBUTTON" });
+                    TafReflector.UnsubscribeCategory (null, ReflectorMessage, new string[] { "TASKBARFLASHBUTTON" });
                     
                     if (disposing)
                     {
@@ -236,7 +232,7 @@ namespace DRAVEVIO.Robotics.WinCore.TPAppFwk.Controls
         {
             try
             {
-                if (message.Category == "TASKBARFLASHBUTTON" && (object)message.Data == (object)this)
+                if (message.Category == "TASKBARFLASHBUTTON" && message.Data == this)
                 {
                     if (message.Message == "BLINKON")
                     {
