@@ -302,7 +302,7 @@ namespace DRAVEVIO.Robotics.WinCore.TPAppFwk
                 }
                 catch( Exception ex )
                 {
-                    ExceptionHelp.GenerateException( this, "", ex );
+                    ExceptionHelp.GenerateException( this, "ITafTPViewSite.CloseSystemChildControl", ex );
                 }
                 return false;
             }
