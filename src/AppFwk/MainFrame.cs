@@ -443,7 +443,7 @@ namespace DRAVEVIO.Robotics.WinCore.TPAppFwk
 				_pnlQuicksetCntr.Size = new System.Drawing.Size(90, 45);
 
 				//
-				// _pnlClientArea Container
+				// _pnlClientViewCntr Container
 				//
 				_pnlClientViewCntr.BackColor = Color.White;
 				_pnlClientViewCntr.Location = new System.Drawing.Point(0, 45);
